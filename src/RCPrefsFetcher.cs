@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Xml;
+using System.Globalization;
 using RemoteControlPrefs;
 /// <summary>
 /// This component will fetch and process and preference file stored remoted on the web.  RCP lets you define a set of "Pref Sets", defining what updates can be made
@@ -349,10 +350,8 @@ public class RCPrefsFetcher : MonoBehaviour {
 			break;
 			
 			case "Float":
-				// float.TryParse uses the current culture, so a value like "1.5" can fail on
-				// devices whose decimal separator is a comma.
 				float floatVal = 0f;
-				if(float.TryParse( val, out floatVal) == true)
+				if(float.TryParse( val, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out floatVal) == true)
 					PlayerPrefs.SetFloat(key, floatVal);
 			break;
 			
@@ -384,7 +383,7 @@ public class RCPrefsFetcher : MonoBehaviour {
 			
 			case "Float":
 				float floatVal = 0f;
-				if(float.TryParse( val, out floatVal) == true)
+				if(float.TryParse( val, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out floatVal) == true)
 					RCPrefs.SetEncryptedFloat(key, floatVal);
 			break;
 			
@@ -426,7 +425,7 @@ public class RCPrefsFetcher : MonoBehaviour {
 			
 			case "Float":
 				float floatVal = 0f;
-				if(float.TryParse( val, out floatVal) == true)
+				if(float.TryParse( val, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out floatVal) == true)
 					target.SendMessage(key, floatVal, SendMessageOptions.DontRequireReceiver);
 			break;
 			
@@ -458,7 +457,7 @@ public class RCPrefsFetcher : MonoBehaviour {
 			
 			case "Float":
 				float floatVal = 0f;
-				if(float.TryParse( val, out floatVal) == true)
+				if(float.TryParse( val, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out floatVal) == true)
 					RCPrefs.ReportFloatValueUpdated(key, floatVal);
 			break;
 			
@@ -493,6 +492,7 @@ public class RCPrefsFetcher : MonoBehaviour {
 	
 	public static void VerboseLog(string msg)
 	{
+		Debug.Log(msg);
 	}
 	
 	public static void Log(int msg){

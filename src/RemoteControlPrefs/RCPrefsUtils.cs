@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Xml;
-using Stores;
 using System.Collections.Generic;
 using System;
 

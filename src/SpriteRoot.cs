@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class SpriteRoot : MonoBehaviour
+{
+	public bool uvsInitialized;
+}
