@@ -34,7 +34,7 @@ public class RCPrefs
         RCPrefsFetcher fetcher = coreObject.AddComponent<RCPrefsFetcher>();
         if (fetcher != null)
         {
-            fetcher.FetchPrefSetByName(prefSetName, true);
+            fetcher.PrefSetName = prefSetName;
             fetcher.DestroyAfterFetch = true;
             fetcher.FirstLaunchInit = initPrefValuesOnFirstLaunch;
             fetcher.FirstLaunchProcessPlayerPrefs = firstLaunchProcessPlayerPrefs;

@@ -255,9 +255,16 @@ public class RCPrefsFetcher : MonoBehaviour {
 		
 		rawText.Remove(0);
 		
-		// A malformed document throws here. The exception escapes the coroutine, so no completion
-		// is reported and CheckAndDestroy does not run.
-		xDoc.LoadXml( rawText );
+		// A malformed document is reported as unsuccessful, like a decrypt failure, and writes no
+		// initialized flag.
+		try {
+			xDoc.LoadXml( rawText );
+		}
+		catch(XmlException e) {
+			Debug.LogWarning("Unable to parse prefs file at " + url + " - " + e.Message);
+			RCPrefs.ReportPrefSetFetchCompleted(PrefSetName, false);
+			return;
+		}
 		
 		// Only RCPref elements under RCPRoot/PrefSet are processed. Other elements are ignored.
 		XmlNodeList nodeList = xDoc.SelectNodes( "RCPRoot/PrefSet/RCPref" );

@@ -46,7 +46,7 @@ public class FetchTests
             Assert.Contains("Float Gravity 9.5", world.Events);
             Assert.Contains("String Banner live banner", world.Events);
             Assert.Equal("live banner", RCPrefs.GetEncryptedString("Banner"));
-            Assert.Contains("Completed Set True", world.Events);
+            Assert.Equal(new[] { "Completed Set True" }, world.Events.FindAll(e => e.StartsWith("Completed")));
             Assert.Null(GameObject.Find("RCPrefsFetcher"));
             Object.Destroy(target);
         }
@@ -146,6 +146,25 @@ public class FetchTests
             Assert.Empty(world.Events);
             Assert.Contains("Warning: GameObject: RCPrefsFetcher - Can't Find The URL for Pref Set: Unknown", world.Log);
             Object.Destroy(GameObject.Find("RCPrefsFetcher"));
+        }
+    }
+
+    [Fact]
+    public void MalformedBundledCopyIsReportedAndTheLiveCopyStillApplies()
+    {
+        using (TestWorld world = new TestWorld())
+        {
+            world.ServerInfo("Set");
+            world.Serve("Set.xml", LivePrefSet);
+            world.Resource("PrefSets/Set", "<?xml version=\"1.0\"?><RCPRoot><PrefSet>");
+
+            RCPrefs.RequestRCPrefsFromServer("Set", true);
+            world.PlayFrames();
+
+            Assert.Equal(new[] { "Completed Set False", "Completed Set True" }, world.Events.FindAll(e => e.StartsWith("Completed")));
+            Assert.Equal(5, PlayerPrefs.GetInt("Lives"));
+            Assert.False(PlayerPrefs.HasKey("RCPrefsInitialized_Set"));
+            Assert.Null(GameObject.Find("RCPrefsFetcher"));
         }
     }
 
