@@ -63,12 +63,12 @@ namespace RemoteControlPrefs {
 				XmlDocument refDoc = new XmlDocument();
 				refDoc.XmlResolver = null;
 				try{
-					// A missing resource makes muddyTextAsset null. The resulting exception is
+					// A missing resource makes serverInfoAsset null. The resulting exception is
 					// caught, so the method returns null. An empty asset returns an empty
 					// document.
-					TextAsset muddyTextAsset = Resources.Load("RCPrefsServerInfo") as TextAsset;
-					if(!string.IsNullOrEmpty(muddyTextAsset.text)){
-						refDoc.LoadXml(muddyTextAsset.text);
+					TextAsset serverInfoAsset = Resources.Load("RCPrefsServerInfo") as TextAsset;
+					if(!string.IsNullOrEmpty(serverInfoAsset.text)){
+						refDoc.LoadXml(serverInfoAsset.text);
 				}
 				}catch(Exception e){
 					Debug.LogException(e);
@@ -92,7 +92,7 @@ namespace RemoteControlPrefs {
 			CheckAndInitLookUp();
 			string output = null;
 			if(lookUp.ContainsKey(key)){
-				output = lookUp[key].ToString();
+				output = lookUp[key];
 			}else{
 				output = RCPCipher.Encrypt(key);
 				lookUp.Add(key, output);
