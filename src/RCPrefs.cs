@@ -47,9 +47,9 @@ public class RCPrefs
     #region Encrypted Saving
     public static void SetEncryptedInt(string key, int value)
     {
-        string enabledKey = RCPrefsUtils.GetKeyFromLookUp(key);
-        string intValue = RCPCipher.Encrypt(value.ToString());
-        PlayerPrefs.SetString(enabledKey, intValue);
+        string encryptedKey = RCPrefsUtils.GetKeyFromLookUp(key);
+        string encryptedValue = RCPCipher.Encrypt(value.ToString());
+        PlayerPrefs.SetString(encryptedKey, encryptedValue);
     }
 
     public static int GetEncryptedInt(string key)
@@ -59,10 +59,10 @@ public class RCPrefs
 
     public static int GetEncryptedInt(string key, int defaultValue)
     {
-        string enabledKey = RCPrefsUtils.GetKeyFromLookUp(key);
-        string encyprtedValue = PlayerPrefs.GetString(enabledKey);
-        if (string.IsNullOrEmpty(encyprtedValue)) return defaultValue;
-        string actualValue = RCPCipher.Decrypt(encyprtedValue);
+        string encryptedKey = RCPrefsUtils.GetKeyFromLookUp(key);
+        string encryptedValue = PlayerPrefs.GetString(encryptedKey);
+        if (string.IsNullOrEmpty(encryptedValue)) return defaultValue;
+        string actualValue = RCPCipher.Decrypt(encryptedValue);
         int value = 0;
         if (int.TryParse(actualValue, out value)) return value;
         return defaultValue;
@@ -70,9 +70,9 @@ public class RCPrefs
 
     public static void SetEncryptedFloat(string key, float value)
     {
-        string enabledKey = RCPrefsUtils.GetKeyFromLookUp(key);
-        string floatValue = RCPCipher.Encrypt(value.ToString());
-        PlayerPrefs.SetString(enabledKey, floatValue);
+        string encryptedKey = RCPrefsUtils.GetKeyFromLookUp(key);
+        string encryptedValue = RCPCipher.Encrypt(value.ToString());
+        PlayerPrefs.SetString(encryptedKey, encryptedValue);
     }
 
     public static float GetEncryptedFloat(string key)
@@ -82,10 +82,10 @@ public class RCPrefs
 
     public static float GetEncryptedFloat(string key, float defaultValue)
     {
-        string enabledKey = RCPrefsUtils.GetKeyFromLookUp(key);
-        string encyprtedValue = PlayerPrefs.GetString(enabledKey);
-        if (string.IsNullOrEmpty(encyprtedValue)) return defaultValue;
-        string actualValue = RCPCipher.Decrypt(encyprtedValue);
+        string encryptedKey = RCPrefsUtils.GetKeyFromLookUp(key);
+        string encryptedValue = PlayerPrefs.GetString(encryptedKey);
+        if (string.IsNullOrEmpty(encryptedValue)) return defaultValue;
+        string actualValue = RCPCipher.Decrypt(encryptedValue);
         float value = 0.0f;
         if (float.TryParse(actualValue, out value)) return value;
         return defaultValue;
@@ -93,9 +93,9 @@ public class RCPrefs
 
     public static void SetEncryptedString(string key, string value)
     {
-        string enabledKey = RCPrefsUtils.GetKeyFromLookUp(key);
-        string encyptedValue = RCPCipher.Encrypt(value.ToString());
-        PlayerPrefs.SetString(enabledKey, encyptedValue);
+        string encryptedKey = RCPrefsUtils.GetKeyFromLookUp(key);
+        string encryptedValue = RCPCipher.Encrypt(value);
+        PlayerPrefs.SetString(encryptedKey, encryptedValue);
     }
 
     public static string GetEncryptedString(string key)
@@ -105,24 +105,23 @@ public class RCPrefs
 
     public static string GetEncryptedString(string key, string defaultValue)
     {
-        string enabledKey = RCPrefsUtils.GetKeyFromLookUp(key);
-        string encyprtedValue = PlayerPrefs.GetString(enabledKey);
-        if (string.IsNullOrEmpty(encyprtedValue)) return defaultValue;
-        string decryptedValue = RCPCipher.Decrypt(encyprtedValue);
-        return decryptedValue;
+        string encryptedKey = RCPrefsUtils.GetKeyFromLookUp(key);
+        string encryptedValue = PlayerPrefs.GetString(encryptedKey);
+        if (string.IsNullOrEmpty(encryptedValue)) return defaultValue;
+        return RCPCipher.Decrypt(encryptedValue);
     }
 
     public static void DeleteEncryptedKey(string key)
     {
-        string enabledKey = RCPrefsUtils.GetKeyFromLookUp(key);
+        string encryptedKey = RCPrefsUtils.GetKeyFromLookUp(key);
         RCPrefsUtils.RemoveKeyFromLookUp(key);
-        PlayerPrefs.DeleteKey(enabledKey);
+        PlayerPrefs.DeleteKey(encryptedKey);
     }
 
     public static bool HasEncryptedKey(string key)
     {
-        string enabledKey = RCPrefsUtils.GetKeyFromLookUp(key);
-        if (PlayerPrefs.HasKey(enabledKey)) return true;
+        string encryptedKey = RCPrefsUtils.GetKeyFromLookUp(key);
+        if (PlayerPrefs.HasKey(encryptedKey)) return true;
         return false;
     }
     #endregion
