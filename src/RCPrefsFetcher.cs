@@ -177,7 +177,7 @@ public class RCPrefsFetcher : MonoBehaviour {
 		// the network fetch still runs afterward and overwrites the bundled values.
 		if( PerformFirstLaunchInit(PrefSetName) ) {
 			rawText = RCPrefsUtils.LoadLocalPrefs(PrefSetName);
-			if(!string.IsNullOrEmpty(rawText) && !string.IsNullOrEmpty(rawText)){
+			if(!string.IsNullOrEmpty(rawText)){
 				// FirstLaunch mode turns on the per-kind FirstLaunchProcess filters in
 				// ProcessPrefRouter, and it is what lets ProcessPrefSets write the initialized
 				// flag.
@@ -189,8 +189,7 @@ public class RCPrefsFetcher : MonoBehaviour {
 		
 		if( _currentProcessingMode == ProcessingMode.Live )
 		{
-    		WWW www = null;
-			www = new WWW(url);
+    		WWW www = new WWW(url);
 			yield return www;
 			// Every failure path reports an unsuccessful completion and honors DestroyAfterFetch,
 			// so listeners always get exactly one completion report per network attempt.
@@ -253,8 +252,6 @@ public class RCPrefsFetcher : MonoBehaviour {
 			return;
 		}
 		
-		rawText.Remove(0);
-		
 		// A malformed document is reported as unsuccessful, like a decrypt failure, and writes no
 		// initialized flag.
 		try {
@@ -278,7 +275,7 @@ public class RCPrefsFetcher : MonoBehaviour {
 		// The flag is written only after a successful local apply, so a failed or empty bundled
 		// copy will be retried on the next launch.
 		if(_currentProcessingMode == ProcessingMode.FirstLaunch)
-			PlayerPrefs.SetInt("RCPrefsInitialized_" + (string)_prefSetName, 1);
+			PlayerPrefs.SetInt("RCPrefsInitialized_" + _prefSetName, 1);
 	}
 	
 	
